@@ -1,0 +1,29 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace NextHostSrv
+{
+    public class Settings
+    {
+    }
+
+    // .Net 4.52 e superiori [DataContract] funziona. Per versioni inferiori serve JSON.NET
+    [System.Runtime.Serialization.DataContract]
+    public class ConfigData
+    {
+        /// <summary>
+        /// The field names are the JSON keys, so renaming a field changes what clients must send.
+        /// </summary>
+        [System.Runtime.Serialization.DataMember]
+        public string fileName;
+        [System.Runtime.Serialization.DataMember]
+        public string json;
+    }
+
+    public class MyContent
+    {
+        public byte[] Data { get; set; }
+        public string PropertyName { get; set; }
+        public string StringData { get; set; }
+    }
+}

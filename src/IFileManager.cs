@@ -1,0 +1,42 @@
+using System.IO;
+using System.ServiceModel;
+
+namespace NextHostSrv
+{
+    /// <summary>
+    /// A Windows Communication Foundation (WCF) contract that manages upload and
+    /// download of files. Files are identified by their remote name.
+    /// </summary>
+    [ServiceKnownType(typeof(StreamUploadResult))]
+    [ServiceContract]
+    public interface IFileManager
+    {
+
+        /// <summary>
+        /// Download a binary file into a stream.
+        /// </summary>
+        /// <param name="FileName">
+        /// A file to fetch. 
+        /// </param>
+        /// <returns>
+        /// The stream instance.
+        /// </returns>
+        [OperationContract]
+        Stream DownloadFile(string FileName);
+
+        /// <summary>
+        /// Upload a binary file to the service, using the streaming transfer mode.
+        /// </summary>
+        /// <param name="fileName">
+        /// The name of the file to upload.
+        /// </param>
+        /// <param name="uploadStream">
+        /// A stream to read the file from.
+        /// </param>
+        /// <returns>
+        /// A stream with the result of the upload operation. 
+        /// </returns>
+        [OperationContract]
+        Stream UploadFile(string fileName, Stream uploadStream);
+    }
+}
