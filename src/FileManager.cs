@@ -1,17 +1,33 @@
 namespace NextHostSrv
 {
     using System.IO;
+    using System.Text;
+    using Newtonsoft.Json;
 
     public class FileManager : IFileManager
     {
+        /// <summary>
+        /// FileName è il nome remoto restituito da UploadFile, nella cartella temporanea.
+        /// </summary>
         public Stream DownloadFile(string FileName)
         {
-            return null;
+            return File.OpenRead(Path.Combine(Path.GetTempPath(), FileName));
         }
 
+        /// <summary>
+        /// Copia lo stream in un nuovo file temporaneo con l'estensione di fileName; il risultato è
+        /// lo StreamUploadResult in JSON.
+        /// </summary>
         public Stream UploadFile(string fileName, Stream uploadStream)
         {
-            return null;
+            StreamUploadResult risultato = new StreamUploadResult();
+            using (FileStream file = createTempFile(Path.GetExtension(fileName)))
+            {
+                uploadStream.CopyTo(file);
+                risultato.remoteFileName = Path.GetFileName(file.Name);
+                risultato.length = file.Length;
+            }
+            return new MemoryStream(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(risultato)));
         }
 
         /// <summary>

@@ -20,6 +20,18 @@ namespace NextHostSrv
         public string json;
     }
 
+    /// <summary>
+    /// Esito di FileManager.UploadFile: nome remoto del file e sua lunghezza in byte.
+    /// </summary>
+    [System.Runtime.Serialization.DataContract]
+    public class StreamUploadResult
+    {
+        [System.Runtime.Serialization.DataMember]
+        public string remoteFileName;
+        [System.Runtime.Serialization.DataMember]
+        public long length;
+    }
+
     public class MyContent
     {
         public byte[] Data { get; set; }
