@@ -3,8 +3,19 @@ using Newtonsoft.Json.Linq;
 
 namespace NextHostSrv
 {
+    /// <summary>
+    /// Una stampante di PrinterSettings.InstalledPrinters: l'elenco breve riempie solo il nome, i
+    /// campi lasciati vuoti non compaiono nel JSON.
+    /// </summary>
+    [JsonObject(ItemNullValueHandling = NullValueHandling.Ignore)]
     public class Settings
     {
+        public string name;
+        public bool? isDefault;
+        public bool? isValid;
+        public bool? supportsColor;
+        public bool? canDuplex;
+        public int? maximumCopies;
     }
 
     // .Net 4.52 e superiori [DataContract] funziona. Per versioni inferiori serve JSON.NET

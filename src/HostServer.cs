@@ -38,7 +38,7 @@ namespace NextHostSrv
             binding.TransferMode = TransferMode.Streamed;
             ServiceEndpoint endPoint = _host.AddServiceEndpoint(typeof(IRestEndpoints), binding, printBaseUri);
 
-            WebHttpBehavior webbehavior = new WebHttpBehavior();
+            WebHttpBehavior webbehavior = new WrappedJsonBehavior();
             webbehavior.DefaultOutgoingResponseFormat = WebMessageFormat.Json;
             webbehavior.DefaultOutgoingRequestFormat = WebMessageFormat.Json; //aggiunta per json
             // Request parameters arrive wrapped in a JSON object keyed by parameter name;

@@ -10,39 +10,39 @@ namespace NextHostSrv
     {
         #region --- API Endpoints ---
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "print/code/elenco")]
         string GetElencoCodeDiStampaBreve();
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "print/code/elencocompleto")]
         string GetElencoCodeDiStampaEsteso();
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "printers/elenco")]
         string GetElencoStampantiBreve();
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "printers/elencocompleto")]
         string GetElencoStampantiEsteso();
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "printers/nome/{nomeStampante}")]
         string GetStampante(string nomeStampante);
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "printers/default")]
         string GetStampanteDefault();
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "printers/cassetti/{nomeStampante}")]
         string GetPaperSources(string nomeStampante);
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "printers/formati/{nomeStampante}")]
         string GetPaperSizes(string nomeStampante);
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "print/testo")]
         string DoStampa(string header, string testo);
 
         /// <summary>
@@ -50,22 +50,24 @@ namespace NextHostSrv
         /// parameter.
         /// </summary>
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", 
+            BodyStyle = WebMessageBodyStyle.WrappedRequest , 
+            UriTemplate = "print/pdf")]
         string DoStampaPdf(System.IO.Stream input);
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "print/dpcm")]
         string DoStampaDpcm(string header, string testo);
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "fonts/sistema")]
         string GetSysFonts();
 
         /// <summary>
         /// Returning Stream lets WCF send raw bytes without serialization.
         /// </summary>
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "allegati/scarica")]
         System.IO.Stream ScaricaFile();
 
         /// <summary>
@@ -73,24 +75,23 @@ namespace NextHostSrv
         /// the body.
         /// </summary>
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST", UriTemplate = "allegati/salva", BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         string SalvaAllegato(Stream input);
 
         /// <summary>
-        /// Without WebGet or WebInvoke this operation is not exposed by the web HTTP behavior.
+        /// WebGet makes this and the next two reachable by a plain GET, unlike the others, which
+        /// use WebInvoke with POST.
         /// </summary>
         [OperationContract]
+        [WebGet(UriTemplate = "allega/zip")]
         Stream AllegaDaFileZip();
 
         [OperationContract]
+        [WebGet(UriTemplate = "allega/file")]
         Stream AllegaDaFile();
 
-        /// <summary>
-        /// WebGet makes this reachable by a plain GET, unlike the others, which use WebInvoke and
-        /// default to POST.
-        /// </summary>
         [OperationContract]
-        [WebGet]
+        [WebGet(UriTemplate = "scanner")]
         Stream AllegaDaScanner();
 
         /// <summary>
@@ -98,11 +99,17 @@ namespace NextHostSrv
         /// to be accepted.
         /// </summary>
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST",
+           UriTemplate = "print/config/save",
+           BodyStyle = WebMessageBodyStyle.WrappedRequest,
+           RequestFormat = WebMessageFormat.Json,
+           ResponseFormat = WebMessageFormat.Json
+           )]
         string SalvaConfigurazione(string fileName, string config);
 
         [OperationContract]
-        [WebInvoke]
+        [WebInvoke(Method = "POST",
+            UriTemplate = "print/config/load/{fileName}")]
         string CaricaConfigurazione(string fileName);
         #endregion
     }

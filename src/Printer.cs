@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Printing;
@@ -198,11 +199,45 @@ namespace NextHostSrv {
 			_job = job;
 		}
 
+		/// <summary>
+		/// Stampa il testo in nero, con un carattere a spaziatura fissa, dentro i margini della
+		/// pagina e su tutte le pagine che servono.
+		/// </summary>
 		public void ThreadProc() {
+			PrintDocument prnt = CreaDocumento(_job);
+			string resto = _doc;
+			Font carattere = new Font(FontFamily.GenericMonospace, 10);
+			prnt.PrintPage += (s, e) => {
+				// In punti (1/72 di pollice, i margini sono in 1/100) MeasureString conta le stesse
+				// righe che DrawString disegna; nell'unità Display di Mono ne conta di più.
+				e.Graphics.PageUnit = GraphicsUnit.Point;
+				RectangleF margini = new RectangleF(e.MarginBounds.X * 0.72f, e.MarginBounds.Y * 0.72f, e.MarginBounds.Width * 0.72f, e.MarginBounds.Height * 0.72f);
+				int caratteri, righe;
+				e.Graphics.MeasureString(resto, carattere, margini.Size, StringFormat.GenericTypographic, out caratteri, out righe);
+				e.Graphics.DrawString(resto.Substring(0, caratteri), carattere, Brushes.Black, margini, StringFormat.GenericTypographic);
+				resto = resto.Substring(caratteri);
+				e.HasMorePages = resto.Length > 0;
+			};
+			prnt.Print();
+		}
+
+		/// <summary>
+		/// Documento per la stampante del lavoro, con le sue copie, il cassetto il cui SourceName è
+		/// Drawer e l'orientamento orizzontale se richiesto.
+		/// </summary>
+		public static PrintDocument CreaDocumento(NextPrintJob job) {
 			PrintDocument prnt = new PrintDocument();
 			// An unknown printer name is not rejected here; PrinterSettings.IsValid turns false
 			// instead.
-			prnt.PrinterSettings.PrinterName = _job.PrinterName;
+			prnt.PrinterSettings.PrinterName = job.PrinterName;
+			prnt.PrinterSettings.Copies = job.Copies;
+			foreach (PaperSource cassetto in prnt.PrinterSettings.PaperSources) {
+				if (cassetto.SourceName == job.Drawer)
+					prnt.DefaultPageSettings.PaperSource = cassetto;
+			}
+			prnt.DefaultPageSettings.Landscape = job.Orientation == "orizzontale";
+			prnt.PrintController = new StandardPrintController();
+			return prnt;
 		}
 	}
 	#endregion

@@ -93,7 +93,6 @@ namespace NextHostSrv
         /// </summary>
         /// <returns></returns>
 
-        [WebInvoke(Method = "POST", UriTemplate = "print/code/elenco")]
         public string GetElencoCodeDiStampaBreve()
         {
             try
@@ -114,7 +113,6 @@ namespace NextHostSrv
         /// 
         /// </summary>
         /// <returns></returns>
-        [WebInvoke(Method = "POST", UriTemplate = "print/code/elencocompleto")]
         public string GetElencoCodeDiStampaEsteso()
         {
             try
@@ -136,7 +134,6 @@ namespace NextHostSrv
         /// </summary>
         /// <returns></returns>
 
-        [WebInvoke(Method = "POST", UriTemplate = "printers/elenco")]
         public string GetElencoStampantiBreve()
         {
             try
@@ -156,7 +153,6 @@ namespace NextHostSrv
         /// 
         /// </summary>
         /// <returns></returns>
-        [WebInvoke(Method = "POST", UriTemplate = "printers/elencocompleto")]
         public string GetElencoStampantiEsteso()
         {
             try
@@ -179,7 +175,6 @@ namespace NextHostSrv
         /// <param name="nomeStampante"></param>
         /// <returns></returns>
         
-        [WebInvoke(Method = "POST", UriTemplate = "printers/nome/{nomeStampante}")]
         public string GetStampante(string nomeStampante)
         {
            
@@ -197,7 +192,6 @@ namespace NextHostSrv
             }
         }
 
-        [WebInvoke(Method = "POST", UriTemplate = "printers/default")]
         public string GetStampanteDefault()
         {
             try
@@ -212,7 +206,6 @@ namespace NextHostSrv
         }
 
 
-        [WebInvoke(Method = "POST", UriTemplate = "printers/cassetti/{nomeStampante}")]
         public string GetPaperSources(string nomeStampante)
         {
             try
@@ -227,7 +220,6 @@ namespace NextHostSrv
 
         }
 
-        [WebInvoke(Method = "POST", UriTemplate = "printers/formati/{nomeStampante}")]
         public string GetPaperSizes(string nomeStampante)
         {
             try
@@ -244,7 +236,6 @@ namespace NextHostSrv
         #endregion
         #region Scanner API
 
-        [WebGet(UriTemplate = "scanner")]
         public Stream AllegaDaScanner()
         {
             try
@@ -265,7 +256,6 @@ namespace NextHostSrv
         #endregion
 
         #region Print API
-        [WebInvoke(Method = "POST", UriTemplate = "print/testo")]
         public string DoStampa(string header, string testo)
         {
             try
@@ -273,6 +263,7 @@ namespace NextHostSrv
                 /* parse the job parameter to obtain all information needed to send the job to the selected printer */
                 NextPrintJob job = JsonConvert.DeserializeObject<NextPrintJob>(header);
                 string buffer = testo;
+                Stampa.DoStampa(job, buffer);
                 WebOperationContext.Current.OutgoingResponse.ContentType = "text/plain";
                 return JsonConvert.SerializeObject("ok");
             }
@@ -282,9 +273,6 @@ namespace NextHostSrv
             }
         }
 
-        [WebInvoke(Method = "POST", 
-            BodyStyle = WebMessageBodyStyle.WrappedRequest , 
-            UriTemplate = "print/pdf")]
         public string DoStampaPdf(Stream input)
         {
             try
@@ -379,7 +367,6 @@ namespace NextHostSrv
 
         }
 
-        [WebInvoke(Method = "POST", UriTemplate = "print/dpcm")]
         public string DoStampaDpcm(string header, string testo)
         {
 
@@ -389,6 +376,12 @@ namespace NextHostSrv
                 NextPrintJob job = JsonConvert.DeserializeObject<NextPrintJob>(header);
                 string buffer = testo;
                 
+                /* una pagina con i campi del modulo, ognuno nella sua posizione */
+                List<CampoModulo> campi = JsonConvert.DeserializeObject<List<CampoModulo>>(buffer);
+                PrintDocument modulo = ProcessoDiStampa.CreaDocumento(job);
+                modulo.PrintPage += (s, e) => campi.ForEach(campo => preparaDpcmField(e.Graphics, campo));
+                modulo.Print();
+
                 WebOperationContext.Current.OutgoingResponse.ContentType = "text/plain";
 
                 return JsonConvert.SerializeObject("ok");
@@ -400,7 +393,6 @@ namespace NextHostSrv
         }
         #endregion
 
-        [WebInvoke(Method = "POST", UriTemplate = "fonts/sistema")]
         public string GetSysFonts()
         {
             try
@@ -424,7 +416,6 @@ namespace NextHostSrv
 
 
         #region Allegati Fisici
-        [WebInvoke(Method = "POST", UriTemplate = "allegati/scarica")]
         public Stream ScaricaFile()
         {
             try
@@ -462,7 +453,6 @@ namespace NextHostSrv
 
         }
 
-        [WebInvoke(Method = "POST", UriTemplate = "allegati/salva", BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         public string SalvaAllegato(Stream input)
         {
             try
@@ -528,7 +518,6 @@ namespace NextHostSrv
         }
 
 
-        [WebGet(UriTemplate = "allega/zip")]
         public Stream AllegaDaFileZip()
         {
             try
@@ -613,7 +602,6 @@ namespace NextHostSrv
         }
 
 
-        [WebGet(UriTemplate = "allega/file")]
         public Stream AllegaDaFile()
         {
             try
@@ -645,13 +633,6 @@ namespace NextHostSrv
         }
 
         #endregion
-
-        [WebInvoke(Method = "POST",
-           UriTemplate = "print/config/save",
-           BodyStyle = WebMessageBodyStyle.WrappedRequest,
-           RequestFormat = WebMessageFormat.Json,
-           ResponseFormat = WebMessageFormat.Json
-           )]
 
         public string SalvaConfigurazione(string fileName, string config)
         {
@@ -704,9 +685,6 @@ namespace NextHostSrv
 
         }
 
-        [WebInvoke(Method = "POST",
-            UriTemplate = "print/config/load/{fileName}")]
-
         public string CaricaConfigurazione(string fileName)
         {
             string settingspath = Globs.AppDataPath + "/Config/";
@@ -753,16 +731,15 @@ namespace NextHostSrv
 
         /// <summary>
         /// Sets the JSON content type and the HTTP status on the current response, then returns
-        /// null so callers can "return sendErrorToClient(...)". CRLF pairs are removed from the
-        /// message first, so a multi-line exception text becomes a single line.
+        /// the message as JSON so callers can "return sendErrorToClient(...)". CRLF pairs are
+        /// removed from the message first, so a multi-line exception text becomes a single line.
         /// </summary>
         private string sendErrorToClient(string message, System.Net.HttpStatusCode status)
         {
             OutgoingWebResponseContext response = WebOperationContext.Current.OutgoingResponse;
             response.ContentType = "application/json";
             response.StatusCode = status;
-            WebOperationContext.Current.CreateTextResponse(JsonConvert.SerializeObject(message.Replace("\r\n","")));
-            return null;
+            return JsonConvert.SerializeObject(message.Replace("\r\n",""));
 
         }
 
@@ -852,7 +829,7 @@ namespace NextHostSrv
         /// </summary>
         private void preparaDpcmField(Graphics gr, CampoModulo campo)
         {
-           gr.DrawString(campo.descrizione, 
+           gr.DrawString(campo.testo, 
                CreateFont(campo.tipofont, campo.dimfont, campo.stilefont),
                defaultBrush, campo.posizionex, campo.posizioney);
         }
@@ -905,12 +882,31 @@ namespace NextHostSrv
 
         public static List<Settings> ElencoStampantiBreve()
         {
-            return null;
+            List<Settings> stampanti = new List<Settings>();
+            foreach (string nome in PrinterSettings.InstalledPrinters)
+            {
+                stampanti.Add(new Settings { name = nome });
+            }
+            return stampanti;
         }
 
         public static List<Settings> ElencoStampantiEsteso()
         {
-            return null;
+            List<Settings> stampanti = new List<Settings>();
+            foreach (string nome in PrinterSettings.InstalledPrinters)
+            {
+                PrinterSettings ps = new PrinterSettings { PrinterName = nome };
+                stampanti.Add(new Settings
+                {
+                    name = nome,
+                    isDefault = ps.IsDefaultPrinter,
+                    isValid = ps.IsValid,
+                    supportsColor = ps.SupportsColor,
+                    canDuplex = ps.CanDuplex,
+                    maximumCopies = ps.MaximumCopies
+                });
+            }
+            return stampanti;
         }
 
         /// <summary>
