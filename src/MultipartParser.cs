@@ -8,7 +8,8 @@ namespace NextHostSrv
 {
     /// <summary>
     /// Legge un corpo multipart/form-data: una MyContent per parte, con il nome del campo e i suoi
-    /// byte. Il separatore delle parti è la prima riga del corpo.
+    /// byte. Il separatore delle parti è la prima riga del corpo; il nome può essere tra virgolette
+    /// o no.
     /// </summary>
     public class MultipartParser
     {
@@ -42,7 +43,7 @@ namespace NextHostSrv
                     Array.Copy(dati, corpo + FINEINTESTAZIONI.Length, parte, 0, parte.Length);
                     MyContents.Add(new MyContent
                     {
-                        PropertyName = Regex.Match(intestazioni, "\\bname=\"([^\"]*)\"").Groups[1].Value,
+                        PropertyName = Regex.Match(intestazioni, "\\bname=\"?([^\";\r\n]*)").Groups[1].Value,
                         Data = parte,
                         StringData = Encoding.UTF8.GetString(parte)
                     });

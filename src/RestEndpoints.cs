@@ -34,9 +34,9 @@ namespace NextHostSrv
         /// pattern list of each entry are separated by "|".
         /// </summary>
         private const string FILTROFILES = "Tutti i file |*.doc;*.docx;*.xls;*.xlsx;*.ppt;*pptx;*.odt;*.ods;*.odp;*.pdf;*.txt;*.jpg;*.jpeg;*.bmp;*.tiff;*.png;*.htm;*.html;*.xml";
-        private const string FILTROPDF = "File PDF (*.pdf)|Tutti i file (*.*)|*.*";
-        private const string FILTROPNG = "File PNG (*.png)|Tutti i file (*.*)|*.*";
-        private const string FILTROJPG = "File JPG (*.jpg)|Tutti i file (*.*)|*.*";
+        private const string FILTROPDF = "File PDF (*.pdf)|*.pdf|Tutti i file (*.*)|*.*";
+        private const string FILTROPNG = "File PNG (*.png)|*.png|Tutti i file (*.*)|*.*";
+        private const string FILTROJPG = "File JPG (*.jpg)|*.jpg;*.jpeg|Tutti i file (*.*)|*.*";
         private const string FILTROALL = "Tutti i file (*.*)|*.*";
 
         /// <summary>
