@@ -64,14 +64,15 @@ namespace NextHostSrv.Tests
 
         /// <summary>
         /// Risponde con xdotool alla finestra di dialogo che ha questo titolo: un clic nel campo del
-        /// nome, il percorso al posto del testo, un clic su Apri/Salva (in basso a destra). Con il
-        /// mouse il fuoco va sempre al campo; con windowfocus Mono a volte perde i tasti.
+        /// nome, il testo cancellato, il percorso, un clic su Apri/Salva (in basso a destra). Con il
+        /// mouse il fuoco va sempre al campo; se la finestra non era pronta e resta aperta, riprova.
         /// </summary>
         public static void Rispondi(string titolo, string percorso)
         {
-            Esegui("W=$(timeout 30 xdotool search --sync --onlyvisible --name '" + titolo + "' | head -1); sleep 1; eval $(xdotool getwindowgeometry --shell $W); " +
-                "xdotool mousemove --window $W 240 $((HEIGHT-50)) click 1 sleep 0.3 key End shift+Home; xdotool type --delay 20 '" + percorso + "'; " +
-                "xdotool mousemove --window $W $((WIDTH-42)) $((HEIGHT-50)) click 1");
+            Esegui("W=$(timeout 30 xdotool search --sync --onlyvisible --name '" + titolo + "' | head -1); for i in 1 2 3 4; do sleep 1; " +
+                "eval $(xdotool getwindowgeometry --shell $W); xdotool mousemove --window $W 240 $((HEIGHT-50)) click 1 sleep 0.3 key End key --repeat 80 BackSpace; " +
+                "xdotool type --delay 20 '" + percorso + "'; xdotool mousemove --window $W $((WIDTH-42)) $((HEIGHT-50)) click 1; sleep 2; " +
+                "xdotool search --onlyvisible --name '" + titolo + "' >/dev/null || break; done");
         }
 
         public static void SvuotaStampe()
