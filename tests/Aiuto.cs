@@ -38,7 +38,7 @@ namespace NextHostSrv.Tests
     {
         public const string URL = "http://localhost:8410/hw/";
         public static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
-        public static readonly string CartellaPdf = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+        public static readonly string CartellaPdf = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
 
         public static HttpResponseMessage Post(string uri, object corpo = null)
         {
