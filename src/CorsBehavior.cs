@@ -48,7 +48,7 @@ namespace NextHostSrv
                         // Any origin is allowed; browsers cache this preflight result for 10
                         // seconds.
                         response.Headers.Add("Access-Control-Allow-Origin", "*");
-                        response.Headers.Add("Access-Control-Request-Method", "GET, POST, PUT, OPTIONS");
+                        response.Headers.Add("Access-Control-Allow-Methods", "GET, POST, PUT, OPTIONS");
                         response.Headers.Add("Access-Control-Allow-Headers", "Origin, Content-Type, Accept, Authorization");
                         response.Headers.Add("Access-Control-Max-Age", "10");
                         reply = r;
@@ -58,8 +58,11 @@ namespace NextHostSrv
                     // WCF faulting
                     if (reply.IsFault)
                     {
-                        // Fault replies leave here without CORS headers.
-                        System.Xml.XmlDictionaryReader r = reply.GetReaderAtBodyContents();
+                        // Fault replies leave here without CORS headers. The body is read from a
+                        // copy, so the reply itself can still be written.
+                        MessageBuffer copia = reply.CreateBufferedCopy(int.MaxValue);
+                        reply = copia.CreateMessage();
+                        System.Xml.XmlDictionaryReader r = copia.CreateMessage().GetReaderAtBodyContents();
                         string originalBodyMessage = r.ReadContentAsString();
                         return;
                     }

@@ -20,9 +20,9 @@ namespace NextHostSrv
             req.Method = "GET";
             // GetResponse throws WebException on non-success HTTP status, so callers see an
             // exception rather than an empty array.
-            WebResponse res = req.GetResponse();
-            Stream resStream = res.GetResponseStream();
-            resStream.CopyTo(content);
+            using (WebResponse res = req.GetResponse())
+            using (Stream resStream = res.GetResponseStream())
+                resStream.CopyTo(content);
             return content.ToArray();
         }
 
@@ -35,9 +35,9 @@ namespace NextHostSrv
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
             MemoryStream content = new MemoryStream();
             req.Method = "GET";
-            WebResponse res = await req.GetResponseAsync();
-            Stream resStream = res.GetResponseStream();
-            await resStream.CopyToAsync(content);
+            using (WebResponse res = await req.GetResponseAsync())
+            using (Stream resStream = res.GetResponseStream())
+                await resStream.CopyToAsync(content);
             return content.ToArray();
         }
     }

@@ -21,8 +21,8 @@ namespace NextHostSrv
         /// <exception cref="ArgumentNullException"></exception>
         public static void CompressFile(List<string> source, string sourcePath, string dest, string passwd) // dest .zip
         {
-            // The process-wide current directory is saved here and restored in the finally around
-            // Save, so the entries below can be added by bare file name.
+            // The process-wide current directory is saved here and restored before leaving, on
+            // errors too, so the entries below can be added by bare file name.
             string oldCurrent = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(sourcePath); // sporca la gestione del thread
 
@@ -50,6 +50,7 @@ namespace NextHostSrv
             {
                 // Every validation error leaves as a plain Exception with the original message
                 // appended, so callers cannot catch ArgumentNullException.
+                Directory.SetCurrentDirectory(oldCurrent);
                 throw new Exception("Errore durante l'aggiunta del file all'archivio. " + ex.Message);
             }
 
@@ -65,6 +66,7 @@ namespace NextHostSrv
                 }
                 catch (Exception ex)
                 {
+                    Directory.SetCurrentDirectory(oldCurrent);
                     throw new Exception("Impossibile aggiungere il file all'archivio. " + ex.Message);
                 }
             }
@@ -206,20 +208,22 @@ namespace NextHostSrv
                 ZipFile zipFile = new ZipFile();
                 // A missing or corrupt file throws here and is wrapped with the decompression
                 // message.
-                zipFile = ZipFile.Read(sourceFile);
-
-                //2. Estraggo  i file se ha un password la setto
-                if (!string.IsNullOrWhiteSpace(passwd))
-                    zipFile.Password = passwd;
-                // Estraggo tutti i file
-                for (int i = 0; i < zipFile.Entries.Count; i++)
+                // The archive is closed on leaving, so its file is not held open.
+                using (zipFile = ZipFile.Read(sourceFile))
                 {
-                    // Names are as stored in the archive, with forward slashes and any folder
-                    // part; folder entries are listed too.
-                    outList.Add(zipFile.Entries.ElementAt(i).FileName);
-                    // Folder parts of entry names become subfolders of destPath; existing files
-                    // are replaced without notice.
-                    zipFile.Entries.ElementAt(i).Extract(destPath, ExtractExistingFileAction.OverwriteSilently);
+                    //2. Estraggo  i file se ha un password la setto
+                    if (!string.IsNullOrWhiteSpace(passwd))
+                        zipFile.Password = passwd;
+                    // Estraggo tutti i file
+                    for (int i = 0; i < zipFile.Entries.Count; i++)
+                    {
+                        // Names are as stored in the archive, with forward slashes and any folder
+                        // part; folder entries are listed too.
+                        outList.Add(zipFile.Entries.ElementAt(i).FileName);
+                        // Folder parts of entry names become subfolders of destPath; existing files
+                        // are replaced without notice.
+                        zipFile.Entries.ElementAt(i).Extract(destPath, ExtractExistingFileAction.OverwriteSilently);
+                    }
                 }
                 return outList;
             }
@@ -241,19 +245,21 @@ namespace NextHostSrv
         {
             try
             {
-                ZipFile zipFile = ZipFile.Read(sourcefile);
-                zipFile.Password = passwd;
-                foreach (ZipEntry entry in zipFile)
+                using (ZipFile zipFile = ZipFile.Read(sourcefile))
                 {
-                    // Ordinal substring match: "a.txt" also matches "data.txt" or "dir/a.txt".
-                    // Only the first match in archive order is extracted.
-                    if (entry.FileName.Contains(fileToExtract))
+                    zipFile.Password = passwd;
+                    foreach (ZipEntry entry in zipFile)
                     {
-                        entry.Extract(destPath, ExtractExistingFileAction.OverwriteSilently);
-                        return true;
+                        // The name must be the entry's whole name as stored in the archive, with
+                        // forward slashes and any folder part.
+                        if (entry.FileName == fileToExtract)
+                        {
+                            entry.Extract(destPath, ExtractExistingFileAction.OverwriteSilently);
+                            return true;
+                        }
                     }
+                    return false;
                 }
-                return false;
             }
             catch (Exception e)
             {

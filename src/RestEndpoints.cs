@@ -241,6 +241,10 @@ namespace NextHostSrv
             try
             {
                 byte[] bytes = Scanner.Scan();
+                // If the user cancels, null is returned with no error status, as for the file
+                // dialogs.
+                if (bytes == null)
+                    return null;
                 MemoryStream stream = new MemoryStream(bytes);
                 // The scanned bytes are always announced as PNG. Any failure from Scanner.Scan is
                 // reported as a 500.
@@ -302,63 +306,67 @@ namespace NextHostSrv
 
                 // The bytes are copied into a MemoryStream so PdfiumViewer can load the document
                 // from a stream instead of a file on disk.
-                MemoryStream ms = new MemoryStream();
-                ms.Write(pdfBytes, 0, pdfBytes.Length);
-
-                PdfiumViewer.PdfDocument doc = PdfiumViewer.PdfDocument.Load(ms);
-                PrintDocument printDocument = doc.CreatePrintDocument();
-
-
-                // Only A5 jobs change the page layout. A portrait ("verticale") A5 job is printed
-                // in landscape. A landscape ("orizzontale") A5 job keeps portrait orientation and
-                // is switched to the A4 size name. Every other combination prints portrait with
-                // the requested size.
-                bool isLandscape = orientation == "verticale" && paperSize == "A5";
-                if(orientation == "orizzontale" && paperSize == "A5")
+                using (MemoryStream ms = new MemoryStream())
                 {
-                    paperSize = "A4";
-                }
+                    ms.Write(pdfBytes, 0, pdfBytes.Length);
 
-                // The printer name must be set before PaperSizes and PaperSources are read below,
-                // because those collections are filled from the printer currently selected in
-                // PrinterSettings.
-                printDocument.PrinterSettings.PrinterName = printerName;
-                printDocument.PrinterSettings.DefaultPageSettings.Landscape = isLandscape;
-                printDocument.DefaultPageSettings.Landscape = isLandscape;
-
-
-                var paperSizes = printDocument.PrinterSettings.PaperSizes;
-                var paperSources = printDocument.PrinterSettings.PaperSources;
-
-                // The match is an exact, case-sensitive comparison against the driver's paper
-                // name. If nothing matches, the document keeps the driver's default size. If
-                // several entries match, the last one wins.
-                foreach (var ps in paperSizes)
-                {
-                    if (((PaperSize)ps).PaperName == paperSize)
+                    using (PdfiumViewer.PdfDocument doc = PdfiumViewer.PdfDocument.Load(ms))
+                    using (PrintDocument printDocument = doc.CreatePrintDocument())
                     {
-                        printDocument.DefaultPageSettings.PaperSize = (PaperSize)ps;
+
+
+                        // Only A5 jobs change the page layout. A portrait ("verticale") A5 job is printed
+                        // in landscape. A landscape ("orizzontale") A5 job keeps portrait orientation and
+                        // is switched to the A4 size name. Every other combination prints portrait with
+                        // the requested size.
+                        bool isLandscape = orientation == "verticale" && paperSize == "A5";
+                        if(orientation == "orizzontale" && paperSize == "A5")
+                        {
+                            paperSize = "A4";
+                        }
+
+                        // The printer name must be set before PaperSizes and PaperSources are read below,
+                        // because those collections are filled from the printer currently selected in
+                        // PrinterSettings.
+                        printDocument.PrinterSettings.PrinterName = printerName;
+                        printDocument.PrinterSettings.DefaultPageSettings.Landscape = isLandscape;
+                        printDocument.DefaultPageSettings.Landscape = isLandscape;
+
+
+                        var paperSizes = printDocument.PrinterSettings.PaperSizes;
+                        var paperSources = printDocument.PrinterSettings.PaperSources;
+
+                        // The match is an exact, case-sensitive comparison against the driver's paper
+                        // name. If nothing matches, the document keeps the driver's default size. If
+                        // several entries match, the last one wins.
+                        foreach (var ps in paperSizes)
+                        {
+                            if (((PaperSize)ps).PaperName == paperSize)
+                            {
+                                printDocument.DefaultPageSettings.PaperSize = (PaperSize)ps;
+                            }
+                        }
+
+                        // The tray is matched by its exact SourceName, the same string GetPaperSources
+                        // returns to the client. An unknown tray leaves the driver's default source in
+                        // place.
+                        foreach (var ps in paperSources)
+                        {
+                            if (((PaperSource)ps).SourceName == tray)
+                            {
+                                printDocument.DefaultPageSettings.PaperSource = (PaperSource)ps;
+                            }
+                        }
+
+                        // StandardPrintController prints without the progress dialog that the default
+                        // controller would show on the host desktop.
+                        printDocument.PrintController = new StandardPrintController();
+
+                        printDocument.Print();
+
+                        return JsonConvert.SerializeObject("OK");
                     }
                 }
-
-                // The tray is matched by its exact SourceName, the same string GetPaperSources
-                // returns to the client. An unknown tray leaves the driver's default source in
-                // place.
-                foreach (var ps in paperSources)
-                {
-                    if (((PaperSource)ps).SourceName == tray)
-                    {
-                        printDocument.DefaultPageSettings.PaperSource = (PaperSource)ps;
-                    }
-                }
-
-                // StandardPrintController prints without the progress dialog that the default
-                // controller would show on the host desktop.
-                printDocument.PrintController = new StandardPrintController();
-
-                printDocument.Print();
-
-                return JsonConvert.SerializeObject("OK");
             }
             catch (Exception e)
             {
@@ -770,7 +778,7 @@ namespace NextHostSrv
                 case "ODP":
                     mime = "application/vnd.oasis.opendocument.presentation"; break;
                 case "ODS":
-                    mime = "application/vnd.oasis.opendocument.spreadsheetn"; break;
+                    mime = "application/vnd.oasis.opendocument.spreadsheet"; break;
                 case "ODT":
                     mime = "application/vnd.oasis.opendocument.text"; break;
                 case "PDF":

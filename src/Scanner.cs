@@ -64,17 +64,19 @@ namespace NextHostSrv
         /// <summary>
         /// Web Service Scan Metod
         /// </summary>
-        /// <returns>PNG Image as a byte[]</returns>
+        /// <returns>PNG Image as a byte[], or null if the user cancels</returns>
         public static byte[] Scan()
         {
             try
             {
                 // The dialog blocks until acquisition ends. PNG is requested, but the device may
                 // return another format, handled below. The flags: no forced device choice, the
-                // device's own UI, no error on cancel.
+                // device's own UI, no error on cancel: a cancelled dialog returns null.
                 var ws = new CommonDialog();
                 //Finestra di dialogo per la scansione
                 var bmpImageFile = ws.ShowAcquireImage(WiaDeviceType.ScannerDeviceType, WiaImageIntent.UnspecifiedIntent, WiaImageBias.MinimizeSize, EnvFormatID.wiaFormatPNG, false, false, false);
+                if (bmpImageFile == null)
+                    return null;
 
                 // Ordinal comparison; any other format, or the PNG GUID in different case, goes
                 // through conversion.

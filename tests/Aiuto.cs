@@ -37,7 +37,7 @@ namespace NextHostSrv.Tests
     public static class Aiuto
     {
         public const string URL = "http://localhost:8410/hw/";
-        public static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+        public static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(150) };
         public static readonly string CartellaPdf = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
 
         public static HttpResponseMessage Post(string uri, object corpo = null)
@@ -65,13 +65,25 @@ namespace NextHostSrv.Tests
         /// <summary>
         /// Risponde con xdotool alla finestra di dialogo che ha questo titolo: un clic nel campo del
         /// nome, il testo cancellato, il percorso, un clic su Apri/Salva (in basso a destra). Con il
-        /// mouse il fuoco va sempre al campo; se la finestra non era pronta e resta aperta, riprova.
+        /// mouse il fuoco va sempre al campo; se la finestra non era pronta e resta aperta, riprova
+        /// sulla più nuova (quella di una richiesta precedente può essere ancora visibile).
         /// </summary>
         public static void Rispondi(string titolo, string percorso)
         {
-            Esegui("W=$(timeout 30 xdotool search --sync --onlyvisible --name '" + titolo + "' | head -1); for i in 1 2 3 4; do sleep 1; " +
-                "eval $(xdotool getwindowgeometry --shell $W); xdotool mousemove --window $W 240 $((HEIGHT-50)) click 1 sleep 0.3 key End key --repeat 80 BackSpace; " +
+            Esegui("for i in 1 2 3 4 5 6; do W=$(timeout 90 xdotool search --sync --onlyvisible --name '" + titolo + "' | sort -n | tail -1); sleep 1; " +
+                "eval $(xdotool getwindowgeometry --shell $W); xdotool mousemove --window $W 240 $((HEIGHT-50)) click 1 sleep 0.3 key End key --repeat 80 BackSpace && " +
                 "xdotool type --delay 20 '" + percorso + "'; xdotool mousemove --window $W $((WIDTH-42)) $((HEIGHT-50)) click 1; sleep 2; " +
+                "xdotool search --onlyvisible --name '" + titolo + "' >/dev/null || break; done");
+        }
+
+        /// <summary>
+        /// Preme con il mouse il pulsante (OK, Cancel) della finestra di messaggio con questo titolo:
+        /// i pulsanti sono finestre figlie con il loro nome.
+        /// </summary>
+        public static void Premi(string titolo, string pulsante)
+        {
+            Esegui("timeout 90 xdotool search --sync --onlyvisible --name '" + titolo + "' >/dev/null; for i in 1 2 3 4 5 6; do sleep 1; " +
+                "xdotool mousemove --window $(xdotool search --onlyvisible --name '^" + pulsante + "$' | head -1) 40 11 click 1; sleep 1; " +
                 "xdotool search --onlyvisible --name '" + titolo + "' >/dev/null || break; done");
         }
 

@@ -40,10 +40,17 @@ namespace NextHostSrv.Tests
             using (var bmp = new Bitmap(40, 30))
                 bmp.Save(immagine, ImageFormat.Png);
             Environment.SetEnvironmentVariable("SCANNER_IMAGE", immagine);
-            var risposta = Client.GetAsync(URL + "scanner").Result;
+            var richiesta = Client.GetAsync(URL + "scanner");
+            Premi("Acquisizione dallo scanner", "OK");
+            var risposta = richiesta.Result;
             Assert.Equal("image/png", risposta.Content.Headers.ContentType.MediaType);
             using (var png = new Bitmap(risposta.Content.ReadAsStreamAsync().Result))
                 Assert.Equal(new Size(40, 30), png.Size);
+
+            // annullata dall'utente: nessun errore
+            richiesta = Client.GetAsync(URL + "scanner");
+            Premi("Acquisizione dallo scanner", "Cancel");
+            Assert.Equal(HttpStatusCode.OK, richiesta.Result.StatusCode);
 
             Environment.SetEnvironmentVariable("SCANNER_IMAGE", null);
             Assert.Equal(HttpStatusCode.InternalServerError, Client.GetAsync(URL + "scanner").Result.StatusCode);

@@ -43,8 +43,12 @@ namespace NextHostSrv.Tests
             Assert.Equal(new[] { "a.txt", "b.txt" }, IonicZip.DecompressFile(zip, destinazione, "segreta"));
             Assert.Equal("secondo", File.ReadAllText(Path.Combine(destinazione, "b.txt")));
 
+            File.Open(zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+
+            string corrente = Directory.GetCurrentDirectory();
             var vuota = Assert.Throws<Exception>(() => IonicZip.CompressFile(new List<string>(), sorgente, zip, null));
             Assert.Contains("Lista di file vuota", vuota.Message);
+            Assert.Equal(corrente, Directory.GetCurrentDirectory());
         }
 
         [Fact]
@@ -69,9 +73,10 @@ namespace NextHostSrv.Tests
             IonicZip.CompressStreamContent(new MemoryStream(Encoding.UTF8.GetBytes("altro")), "altra.txt", zip, "chiave");
 
             string destinazione = Cartella("uno");
-            Assert.True(IonicZip.ExtractSingleFile(zip, "nota", destinazione, "chiave"));
+            Assert.True(IonicZip.ExtractSingleFile(zip, "nota.txt", destinazione, "chiave"));
             Assert.Equal(new[] { Path.Combine(destinazione, "nota.txt") }, Directory.GetFiles(destinazione));
             Assert.Equal("dallo stream", File.ReadAllText(Path.Combine(destinazione, "nota.txt")));
+            File.Open(zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             Assert.False(IonicZip.ExtractSingleFile(zip, "assente", destinazione, "chiave"));
 
             Assert.Throws<Exception>(() => IonicZip.CompressStreamContent(new MemoryStream(new byte[1]), "x", zip, ""));

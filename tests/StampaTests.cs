@@ -23,6 +23,7 @@ namespace NextHostSrv.Tests
             var risposta = Client.SendAsync(new HttpRequestMessage(HttpMethod.Options, URL + "print/testo")).Result;
             Assert.Equal(HttpStatusCode.OK, risposta.StatusCode);
             Assert.Equal("*", risposta.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            Assert.Contains("PUT", risposta.Headers.GetValues("Access-Control-Allow-Methods").Single());
             Assert.Equal("*", Post("print/code/elenco").Headers.GetValues("Access-Control-Allow-Origin").Single());
         }
 

@@ -9,13 +9,16 @@ using System.Runtime.InteropServices;
 
 namespace PdfiumViewer
 {
-    public class PdfDocument
+    public class PdfDocument : IDisposable
     {
         [DllImport("pdfium")]
         private static extern void FPDF_InitLibrary();
 
         [DllImport("pdfium")]
         private static extern IntPtr FPDF_LoadMemDocument(IntPtr data_buf, int size, string password);
+
+        [DllImport("pdfium")]
+        private static extern void FPDF_CloseDocument(IntPtr document);
 
         [DllImport("pdfium")]
         private static extern int FPDF_GetPageCount(IntPtr document);
@@ -43,6 +46,7 @@ namespace PdfiumViewer
         private const int DPI = 200;
 
         private IntPtr documento;
+        private GCHandle dati;
 
         static PdfDocument()
         {
@@ -57,10 +61,23 @@ namespace PdfiumViewer
             stream.CopyTo(ms);
             // PDFium legge i dati per tutta la vita del documento: restano fissati in memoria.
             byte[] dati = ms.ToArray();
-            doc.documento = FPDF_LoadMemDocument(GCHandle.Alloc(dati, GCHandleType.Pinned).AddrOfPinnedObject(), dati.Length, null);
+            doc.dati = GCHandle.Alloc(dati, GCHandleType.Pinned);
+            doc.documento = FPDF_LoadMemDocument(doc.dati.AddrOfPinnedObject(), dati.Length, null);
             if (doc.documento == IntPtr.Zero)
+            {
+                doc.dati.Free();
                 throw new IOException("PDF non valido");
+            }
             return doc;
+        }
+
+        /// <summary>
+        /// Chiude il documento PDFium e libera i dati fissati in memoria.
+        /// </summary>
+        public void Dispose()
+        {
+            FPDF_CloseDocument(documento);
+            dati.Free();
         }
 
         public PrintDocument CreatePrintDocument()
