@@ -266,8 +266,7 @@ namespace NextHostSrv
             {
                 /* parse the job parameter to obtain all information needed to send the job to the selected printer */
                 NextPrintJob job = JsonConvert.DeserializeObject<NextPrintJob>(header);
-                string buffer = testo;
-                Stampa.DoStampa(job, buffer);
+                Stampa.DoStampa(job, testo);
                 WebOperationContext.Current.OutgoingResponse.ContentType = "text/plain";
                 return JsonConvert.SerializeObject("ok");
             }
@@ -339,22 +338,22 @@ namespace NextHostSrv
                         // The match is an exact, case-sensitive comparison against the driver's paper
                         // name. If nothing matches, the document keeps the driver's default size. If
                         // several entries match, the last one wins.
-                        foreach (var ps in paperSizes)
+                        foreach (PaperSize ps in paperSizes)
                         {
-                            if (((PaperSize)ps).PaperName == paperSize)
+                            if (ps.PaperName == paperSize)
                             {
-                                printDocument.DefaultPageSettings.PaperSize = (PaperSize)ps;
+                                printDocument.DefaultPageSettings.PaperSize = ps;
                             }
                         }
 
                         // The tray is matched by its exact SourceName, the same string GetPaperSources
                         // returns to the client. An unknown tray leaves the driver's default source in
                         // place.
-                        foreach (var ps in paperSources)
+                        foreach (PaperSource ps in paperSources)
                         {
-                            if (((PaperSource)ps).SourceName == tray)
+                            if (ps.SourceName == tray)
                             {
-                                printDocument.DefaultPageSettings.PaperSource = (PaperSource)ps;
+                                printDocument.DefaultPageSettings.PaperSource = ps;
                             }
                         }
 
@@ -382,10 +381,8 @@ namespace NextHostSrv
             {
                 /* parse the job parameter to obtain all information needed to send the job to the selected printer */
                 NextPrintJob job = JsonConvert.DeserializeObject<NextPrintJob>(header);
-                string buffer = testo;
-                
                 /* una pagina con i campi del modulo, ognuno nella sua posizione */
-                List<CampoModulo> campi = JsonConvert.DeserializeObject<List<CampoModulo>>(buffer);
+                List<CampoModulo> campi = JsonConvert.DeserializeObject<List<CampoModulo>>(testo);
                 PrintDocument modulo = ProcessoDiStampa.CreaDocumento(job);
                 modulo.PrintPage += (s, e) => campi.ForEach(campo => preparaDpcmField(e.Graphics, campo));
                 modulo.Print();
@@ -406,10 +403,9 @@ namespace NextHostSrv
             try
             {
                 System.Drawing.Text.InstalledFontCollection fonts = new System.Drawing.Text.InstalledFontCollection();
-                FontFamily[] fontFamiles = fonts.Families;
                 List<string> ls = new List<string>();
 
-                foreach (FontFamily f in fontFamiles)
+                foreach (FontFamily f in fonts.Families)
                 {
                     ls.Add(f.Name);
                 }
@@ -557,8 +553,6 @@ namespace NextHostSrv
                             break;
                     }
                     
-                    string InFileName = Path.GetFileName(dlg.FileName);
-                    
                     if(!Directory.Exists(Globs.AppDataPath + "temp" ))
                     {
                         try
@@ -623,7 +617,6 @@ namespace NextHostSrv
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
                     /* retrieve extension and content type from the file name */
-                    string fileN = Path.GetFileName(dlg.FileName);
                     string extens = Path.GetExtension(dlg.FileName).TrimStart('.');
                     WebOperationContext.Current.OutgoingResponse.Headers.Add("Content-Disposition",
                         "attachment; filename=\"" + Path.GetFileName(dlg.FileName) + "\"");
@@ -823,12 +816,11 @@ namespace NextHostSrv
             if (isUnderline) stil |= FontStyle.Underline;
             if (isStrikeout) stil |= FontStyle.Strikeout;
 
-            var font = new Font(
+            return new Font(
                       fontS,
                       dim,
                       stil,
                       GraphicsUnit.Point);
-            return font;
         }
 
         /// <summary>
@@ -880,10 +872,7 @@ namespace NextHostSrv
             List<NextPrinter> printers = new List<NextPrinter>();
             foreach (var pq in queueCollection)
             {
-                
-                NextPrinter pptr = new NextPrinter(pq);
-               
-                printers.Add(pptr);
+                printers.Add(new NextPrinter(pq));
             }
             return printers;
         }
@@ -936,10 +925,7 @@ namespace NextHostSrv
 
         public static NextPrinter GetPrintQueue(string printerName)
         {
-            PrintQueue printQueue = server.GetPrintQueue(printerName);
-            NextPrinter pp = new NextPrinter(printQueue);
-
-            return pp;
+            return new NextPrinter(server.GetPrintQueue(printerName));
         }
 
         public static void GetPrinterCapabilities(string printerName, out System.Printing.PrintTicket printTicket, out System.Printing.PrintCapabilities printCapabilities)
