@@ -30,10 +30,10 @@ namespace NextHostSrv
             _host = new WebServiceHost(typeof(RestEndpoints), printBaseUri);
             //Creazione dell'EndPoint e settaggio delle property
             System.ServiceModel.WebHttpBinding binding = new System.ServiceModel.WebHttpBinding(System.ServiceModel.WebHttpSecurityMode.None);
-            // 2147483647 is int.MaxValue, so one message may be up to about 2 GB; with streamed
-            // transfer the body is not buffered whole.
-            binding.MaxBufferPoolSize = 2147483647;
-            binding.MaxReceivedMessageSize = 2147483647;
+            // One message may be up to about 2 GB; with streamed transfer the body is not
+            // buffered whole.
+            binding.MaxBufferPoolSize = int.MaxValue;
+            binding.MaxReceivedMessageSize = int.MaxValue;
             binding.MaxBufferSize = int.MaxValue;
             binding.TransferMode = TransferMode.Streamed;
             ServiceEndpoint endPoint = _host.AddServiceEndpoint(typeof(IRestEndpoints), binding, printBaseUri);
