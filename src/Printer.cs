@@ -145,7 +145,7 @@ namespace NextHostSrv {
 		public string spoolDir {get;set;}
 		public string name {get;set;}
 
-		#region -------------------------------- COSTRUTTORI A.1.0.1 ---
+		#region --- COSTRUTTORI ---
 		private NextPrintInfo(){
 			// Takes whatever Stampa returns for the default queue; if that is null, nextPrinter
 			// stays null.
