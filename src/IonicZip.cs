@@ -157,8 +157,7 @@ namespace NextHostSrv
                 if (string.IsNullOrWhiteSpace(dest))
                     throw new ArgumentNullException("dest", "Campo dest vuoto");
 
-                bool zipExists = File.Exists(dest);
-                if (zipExists)
+                if (File.Exists(dest))
                     zipFile = ZipFile.Read(dest);
                 zipFile.Password = passwd;
             }
@@ -205,11 +204,10 @@ namespace NextHostSrv
             {
                 List<string> outList = new List<string>();
                 //1. Creo uno stream da un file esiste
-                ZipFile zipFile = new ZipFile();
                 // A missing or corrupt file throws here and is wrapped with the decompression
                 // message.
                 // The archive is closed on leaving, so its file is not held open.
-                using (zipFile = ZipFile.Read(sourceFile))
+                using (ZipFile zipFile = ZipFile.Read(sourceFile))
                 {
                     //2. Estraggo  i file se ha un password la setto
                     if (!string.IsNullOrWhiteSpace(passwd))
