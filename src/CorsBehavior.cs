@@ -63,7 +63,7 @@ namespace NextHostSrv
                         MessageBuffer copia = reply.CreateBufferedCopy(int.MaxValue);
                         reply = copia.CreateMessage();
                         System.Xml.XmlDictionaryReader r = copia.CreateMessage().GetReaderAtBodyContents();
-                        string originalBodyMessage = r.ReadContentAsString();
+                        r.ReadContentAsString();
                         return;
                     }
                     //Reply CORS answer

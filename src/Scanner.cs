@@ -62,7 +62,7 @@ namespace NextHostSrv
             }
         }
         /// <summary>
-        /// Web Service Scan Metod
+        /// Web Service Scan Method
         /// </summary>
         /// <returns>PNG Image as a byte[], or null if the user cancels</returns>
         public static byte[] Scan()
