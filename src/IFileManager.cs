@@ -14,6 +14,7 @@ namespace NextHostSrv
 
         /// <summary>
         /// Download a binary file into a stream.
+        /// Returns the file contents as a stream; the caller owns and must close it.
         /// </summary>
         /// <param name="FileName">
         /// A file to fetch. 
@@ -26,6 +27,7 @@ namespace NextHostSrv
 
         /// <summary>
         /// Upload a binary file to the service, using the streaming transfer mode.
+        /// The incoming stream is the request body and can be read only once.
         /// </summary>
         /// <param name="fileName">
         /// The name of the file to upload.
